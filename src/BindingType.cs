@@ -1,0 +1,10 @@
+public enum BindingType
+{
+    Plain,
+    AxisComposite,
+    Vector2Composite,
+    Vector3Composite,
+    OneModifier,
+    TwoModifier,
+    Custom
+}
