@@ -23,7 +23,7 @@ public class InputEvent : MonoBehaviour
 
     private void OnPerform(InputAction.CallbackContext ctx)
     {
-        if (ctx.performed || (ActionIsVector2 && Vector2.Dot(ctx.ReadValue<Vector2>().normalized, ActionDirection.normalized) > 0.85f))
+        if (!ActionIsVector2 || (Vector2.Dot(ctx.ReadValue<Vector2>().normalized, ActionDirection.normalized) > 0.85f))
             Event.Invoke();
     }
 

@@ -32,9 +32,9 @@ public class InputRemapper : Selectable, IPointerClickHandler, ISubmitHandler
 
     private static void ListenForRebind(InputRemapper remapper)
     {
-        // The provider is unblocked while listening so the new control's input reaches the rebind,
-        // and blocked again once it ends.
-        remapper.Provider.ForceActivation(block: false);
+        // The provider's actions are off while listening, so the new control's input does not
+        // trigger them, and on again once the rebind ends.
+        remapper.Provider.ForceActivation(state: false);
 
         if (s_rebindOperation == null)
         {
@@ -69,13 +69,13 @@ public class InputRemapper : Selectable, IPointerClickHandler, ISubmitHandler
     private static void Cancel(InputActionRebindingExtensions.RebindingOperation op)
     {
         s_activeRemapper.OnCancel();
-        s_activeRemapper.Provider.ForceActivation(block: true);
+        s_activeRemapper.Provider.ForceActivation(state: true);
     }
 
     private static void Complete(InputActionRebindingExtensions.RebindingOperation op)
     {
         s_activeRemapper.OnComplete();
-        s_activeRemapper.Provider.ForceActivation(block: true);
+        s_activeRemapper.Provider.ForceActivation(state: true);
     }
 
     private string[] Bindings()
@@ -150,7 +150,7 @@ public class InputRemapper : Selectable, IPointerClickHandler, ISubmitHandler
         OptionPreferences.OnInputReload -= RefreshImage;
 
         // A rebind still running when the remapper is disabled or deselected is cancelled, so the
-        // provider is blocked again.
+        // provider's actions are on again.
         if (s_rebindOperation != null && s_rebindOperation.started)
         {
             s_rebindOperation.Cancel();

@@ -43,8 +43,8 @@ public class OptionPreferences : ScriptableObject
     {
         if (PlayerPrefs.GetInt("s_restoreDefaults", 1) == 1)
         {
-            PlayerPrefs.SetInt("s_restoreDefaults", 0);
             LoadDefaultPrefs();
+            PlayerPrefs.SetInt("s_restoreDefaults", 0);
         }
 
         PlayerPrefs.Save();

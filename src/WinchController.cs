@@ -43,11 +43,12 @@ public class WinchController : MonoBehaviour
 
         if (Mode == WinchMode.Loop)
         {
-            // Loop bounces at either end; other modes always move forward.
+            // Loop bounces at either end; ToggleFlip keeps the direction UpdateToggle set; other
+            // modes always move forward.
             if (_distance >= maxDistance || _distance <= 0)
                 _direction *= -1;
         }
-        else _direction = 1;
+        else if (Mode != WinchMode.ToggleFlip) _direction = 1;
 
         _distance = Mathf.Clamp(_distance, 0, maxDistance);
 
@@ -58,13 +59,13 @@ public class WinchController : MonoBehaviour
     {
         float maxDistance = Vector3.Distance(WinchStart.position, WinchEnd.position);
 
-        // Only Physical mode slides back while not raised; velocity goes negative, so subtracting
-        // it lowers distance toward the start.
+        // Only Physical mode slides back while not raised; velocity goes negative, so adding it
+        // lowers distance toward the start.
         if (!_isHovering && Mode == WinchMode.Physical)
             _velocity -= ReturnGravity * Time.deltaTime;
         else _velocity = 0;
 
-        _distance -= _velocity * Time.deltaTime;
+        _distance += _velocity * Time.deltaTime;
         // Start and end at the same position make maxDistance zero and the lerp factor undefined.
         WinchPoint.position = Vector3.Lerp(WinchStart.position, WinchEnd.position, _distance / maxDistance);
 

@@ -21,9 +21,11 @@ namespace UnityEngine.InputSystem
 
     public class InputActionReference : ScriptableObject { }
 
-    public class InputActionAsset : ScriptableObject
+    public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
     {
         internal readonly List<InputAction> actions = new();
+        public IEnumerator<InputAction> GetEnumerator() => actions.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         InputControlScheme[] _schemes = Array.Empty<InputControlScheme>();
 
         public ReadOnlyArray<InputControlScheme> controlSchemes => new(_schemes);
@@ -74,6 +76,8 @@ namespace UnityEngine.InputSystem
             e.TryGetProperty(key, out var v) && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray() : Enumerable.Empty<JsonElement>();
     }
 
+    /// <summary>Serializable: a component's InputAction field starts as an empty action, as in Unity.</summary>
+    [Serializable]
     public class InputAction
     {
         internal const float PressPoint = 0.5f;
@@ -92,6 +96,7 @@ namespace UnityEngine.InputSystem
             allActions.Add(this);
         }
 
+        public InputAction() : this(null) { }
         public string name { get; }
         public InputActionType type { get; }
         public ReadOnlyArray<InputBinding> bindings => new(_bindings);

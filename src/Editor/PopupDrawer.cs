@@ -1,0 +1,48 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEditor;
+using UnityEditorInternal;
+using UnityEngine;
+
+/// <summary>
+/// Draws a string field as a popup of the strings the named member returns, or an int field as a
+/// popup of their indices.
+/// </summary>
+[CustomPropertyDrawer(typeof(PopupAttribute))]
+public class PopupDrawer : PropertyDrawer
+{
+    public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
+    {
+        var popup = (PopupAttribute)attribute;
+        string[] options = popup.Member == "$Tags" ? InternalEditorUtility.tags : GetOptions(property.serializedObject.targetObject, popup);
+
+        // Without options the field is drawn as it is.
+        if (options == null)
+        {
+            EditorGUI.PropertyField(position, property, label);
+            return;
+        }
+
+        if (property.propertyType == SerializedPropertyType.Integer)
+        {
+            property.intValue = EditorGUI.Popup(position, label.text, property.intValue, options);
+            return;
+        }
+
+        int index = EditorGUI.Popup(position, label.text, Array.IndexOf(options, property.stringValue), options);
+        if (index >= 0)
+        {
+            property.stringValue = options[index];
+        }
+    }
+
+    private static string[] GetOptions(object target, PopupAttribute popup)
+    {
+        MemberInfo member = target.GetType()
+            .GetMember(popup.Member, popup.Type, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .FirstOrDefault();
+
+        return member != null && ReflectionUtility.GetMemberInfoValue(target, member, out string[] options) ? options : null;
+    }
+}
