@@ -42,7 +42,7 @@ namespace UnityEngine.SceneManagement
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Hook()
         {
-            UnityStub.Engine.Resetting += () => { s_scenes.Clear(); s_loading.Clear(); s_active = 0; };
+            UnityStub.Engine.Resetting += () => { s_scenes.Clear(); s_loading.Clear(); s_active = 0; sceneLoaded = null; };
             UnityStub.Engine.EarlyUpdate += Progress;
         }
 
