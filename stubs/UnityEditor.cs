@@ -106,7 +106,7 @@ namespace UnityStub
         {
             var field = target.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             var attribute = field.GetCustomAttributes<PropertyAttribute>(true).First();
-            var drawerType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+            var drawerType = Assembly.Load("Assembly-CSharp-Editor").GetTypes()
                 .First(t => t.GetCustomAttribute<UnityEditor.CustomPropertyDrawer>()?.Type == attribute.GetType());
             var drawer = (UnityEditor.PropertyDrawer)Activator.CreateInstance(drawerType);
             drawer.attribute = attribute;
