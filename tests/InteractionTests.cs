@@ -144,15 +144,22 @@ public class InteractionTests : GameTest
         Assert.Equal("Keyboard/w", Sprite("Move"));
     }
 
-    [Fact]
-    public void A_click_rebinds_to_the_next_key_which_the_saved_settings_keep()
+    /// <summary>Opens the options page of the menus and clicks the jump remapper.</summary>
+    InputRemapper ClickRemapper()
     {
         Game.LoadMenus();
         UIHost.Click(Find<Transform>("OptionsTab").gameObject);
         Step();
         var remapper = Find<InputRemapper>("JumpRemapper");
-        var jump = Game.Provider.GetAction("Jump");
         UIHost.Click(remapper.gameObject);
+        return remapper;
+    }
+
+    [Fact]
+    public void A_click_rebinds_to_the_next_key_which_the_saved_settings_keep()
+    {
+        var jump = Game.Provider.GetAction("Jump");
+        var remapper = ClickRemapper();
         Assert.False(jump.enabled);
         Hold("<Keyboard>/k");
         Assert.Equal("<Keyboard>/k", jump.bindings[0].effectivePath);
@@ -170,11 +177,7 @@ public class InteractionTests : GameTest
     [Fact]
     public void A_button_rebind_skips_other_controls_and_escape_cancels_it()
     {
-        Game.LoadMenus();
-        UIHost.Click(Find<Transform>("OptionsTab").gameObject);
-        Step();
-        var remapper = Find<InputRemapper>("JumpRemapper");
-        UIHost.Click(remapper.gameObject);
+        var remapper = ClickRemapper();
         InputHost.Set("<Mouse>/delta", new Vector2(30, 0));
         Step();
         Hold("<Keyboard>/escape");

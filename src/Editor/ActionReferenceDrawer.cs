@@ -14,13 +14,9 @@ public class ActionReferenceDrawer : PropertyDrawer
     public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
     {
         var reference = (ActionReferenceAttribute)attribute;
-        object target = property.serializedObject.targetObject;
-        MemberInfo member = target.GetType()
-            .GetMember(reference.ProviderMember, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .FirstOrDefault();
 
         // Without a provider or its actions the field is drawn as plain text.
-        if (member == null || !ReflectionUtility.GetMemberInfoValue(target, member, out InputProvider provider) || provider == null || provider.InputActions == null)
+        if (!PopupDrawer.ReadMember(property.serializedObject.targetObject, reference.ProviderMember, MemberTypes.All, out InputProvider provider) || provider == null || provider.InputActions == null)
         {
             EditorGUI.PropertyField(position, property, label);
             return;

@@ -15,7 +15,11 @@ public class PopupDrawer : PropertyDrawer
     public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
     {
         var popup = (PopupAttribute)attribute;
-        string[] options = popup.Member == "$Tags" ? InternalEditorUtility.tags : GetOptions(property.serializedObject.targetObject, popup);
+        string[] options = InternalEditorUtility.tags;
+        if (popup.Member != "$Tags")
+        {
+            ReadMember(property.serializedObject.targetObject, popup.Member, popup.Type, out options);
+        }
 
         // Without options the field is drawn as it is.
         if (options == null)
@@ -37,12 +41,16 @@ public class PopupDrawer : PropertyDrawer
         }
     }
 
-    private static string[] GetOptions(object target, PopupAttribute popup)
+    /// <summary>
+    /// Reads the target's named field, property or method, of the given member types, as a T.
+    /// </summary>
+    public static bool ReadMember<T>(object target, string name, MemberTypes types, out T value)
     {
         MemberInfo member = target.GetType()
-            .GetMember(popup.Member, popup.Type, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .GetMember(name, types, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
             .FirstOrDefault();
 
-        return member != null && ReflectionUtility.GetMemberInfoValue(target, member, out string[] options) ? options : null;
+        value = default;
+        return member != null && ReflectionUtility.GetMemberInfoValue(target, member, out value);
     }
 }
