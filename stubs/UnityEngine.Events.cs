@@ -11,8 +11,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> m_Calls = new();
-        public void RemoveAllListeners() => m_Calls.Clear();
-        public int GetListenerCount() => m_Calls.Count;
     }
 
     [Serializable]

@@ -27,8 +27,6 @@ public static class Mathf
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Floor(float f) => MathF.Floor(f);
-    public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-    public static float Repeat(float t, float len) => Clamp(t - Floor(t / len) * len, 0f, len);
     public static float MoveTowards(float cur, float to, float maxDelta) => Abs(to - cur) <= maxDelta ? to : cur + Sign(to - cur) * maxDelta;
     public static float SmoothDamp(float cur, float to, ref float vel, float time) => SmoothDamp(cur, to, ref vel, time, Infinity, Time.deltaTime);
     public static float SmoothDamp(float cur, float to, ref float vel, float time, float maxSpeed) => SmoothDamp(cur, to, ref vel, time, maxSpeed, Time.deltaTime);
@@ -253,7 +251,6 @@ public struct Bounds
     public bool Contains(Vector3 p) { Vector3 a = min, b = max; return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z; }
     public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
     public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
-    public void Expand(float amount) => extents += Vector3.one * (amount * 0.5f);
     public bool Intersects(Bounds b) { Vector3 a0 = min, a1 = max, b0 = b.min, b1 = b.max; return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z; }
     public override string ToString() => $"Center: {center}, Extents: {extents}";
 }
@@ -262,13 +259,10 @@ public struct Color
 {
     public float r, g, b, a;
     public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    public static Color red => new(1, 0, 0);
     public static Color green => new(0, 1, 0);
     public static Color blue => new(0, 0, 1);
     public static Color white => new(1, 1, 1);
-    public static Color black => new(0, 0, 0);
     public static Color gray => new(0.5f, 0.5f, 0.5f);
-    public static Color clear => new(0, 0, 0, 0);
     public static bool operator ==(Color x, Color y) => new Vector4(x.r, x.g, x.b, x.a) == new Vector4(y.r, y.g, y.b, y.a);
     public static bool operator !=(Color x, Color y) => !(x == y);
     public override bool Equals(object o) => o is Color c && this == c;
@@ -297,7 +291,6 @@ public struct Rect
 public static class Random
 {
     static System.Random _rng = new();
-    public static void InitState(int seed) => _rng = new(seed);
     public static float value => (float)_rng.NextDouble();
     public static float Range(float min, float max) => min + (max - min) * value;
     public static int Range(int min, int max) => max > min ? _rng.Next(min, max) : min;

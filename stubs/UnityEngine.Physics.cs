@@ -23,7 +23,6 @@ public class Rigidbody : Component
     public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
     public Vector3 position { get => transform.position; set => transform.position = value; }
     public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-    public void MovePosition(Vector3 position) => this.position = position;
 
     // Forces apply at the next physics step; torque acts on a unit inertia tensor.
     public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => _dv += Change(force, mode, mass);

@@ -10,7 +10,6 @@ namespace UnityEngine
         float? _aspect;
         public float fieldOfView { get; set; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000;
         public RenderTexture targetTexture { get; set; }
         public RenderTexture activeTexture => targetTexture;
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -33,10 +32,7 @@ namespace UnityEngine
         }
     }
 
-    public class Canvas : Behaviour
-    {
-        public Camera worldCamera { get; set; }
-    }
+    public class Canvas : Behaviour { }
 
     public class Texture : Object
     {
@@ -61,7 +57,6 @@ namespace UnityEngine
         public override int height { get => _height; set => Resize(ref _height, value); }
         public bool Create() => _created = true;
         public void Release() => _created = false;
-        public bool IsCreated() => _created;
 
         void Resize(ref int size, int value)
         {
@@ -99,16 +94,13 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, Texture> Textures = new();
         public void SetTexture(string name, Texture value) => Textures[name] = value;
-        public Texture GetTexture(string name) => Textures.TryGetValue(name, out var t) ? t : null;
         public void Clear() => Textures.Clear();
     }
 
     public class Renderer : Component
     {
         [NonSerialized] readonly MaterialPropertyBlock _block = new();
-        public Material sharedMaterial { get; set; }
         public void SetPropertyBlock(MaterialPropertyBlock properties) => Copy(properties, _block);
-        public void GetPropertyBlock(MaterialPropertyBlock dest) => Copy(_block, dest);
         static void Copy(MaterialPropertyBlock from, MaterialPropertyBlock to)
         {
             to.Clear();

@@ -13,9 +13,7 @@ namespace UnityEngine.SceneManagement
         internal SceneManager.Data Data => SceneManager.Find(handle);
         public string name => Data?.Name;
         public string path => Data?.Path;
-        public int buildIndex => Data == null ? -1 : SceneManager.s_buildScenes.IndexOf(path);
         public bool isLoaded => Data?.Loaded ?? false;
-        public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects()
         {
             int h = handle;
@@ -31,7 +29,6 @@ namespace UnityEngine.SceneManagement
     {
         internal sealed class Data { public int Handle; public string Name, Path; public bool Loaded; }
 
-        internal static readonly List<string> s_buildScenes = new();
         static readonly List<Data> s_scenes = new();
         static int s_nextHandle = 1, s_active;
         internal const int DontDestroyHandle = -1;
@@ -64,9 +61,6 @@ namespace UnityEngine.SceneManagement
             s_active = scene.handle;
             return true;
         }
-
-        /// <summary>Build settings: each scene path the game loads, in order.</summary>
-        public static void AddToBuild(string path) { if (!s_buildScenes.Contains(path)) s_buildScenes.Add(path); }
 
         static Data Create(string path, bool loaded = true)
         {
