@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Reflection;
 using UnityEditor;
@@ -14,19 +13,10 @@ public class ActionReferenceDrawer : PropertyDrawer
     public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
     {
         var reference = (ActionReferenceAttribute)attribute;
+        PopupDrawer.ReadMember(property.serializedObject.targetObject, reference.ProviderMember, MemberTypes.All, out InputProvider provider);
 
         // Without a provider or its actions the field is drawn as plain text.
-        if (!PopupDrawer.ReadMember(property.serializedObject.targetObject, reference.ProviderMember, MemberTypes.All, out InputProvider provider) || provider == null || provider.InputActions == null)
-        {
-            EditorGUI.PropertyField(position, property, label);
-            return;
-        }
-
-        string[] actions = provider.InputActions.Select(x => x.name).ToArray();
-        int index = EditorGUI.Popup(position, label.text, Array.IndexOf(actions, property.stringValue), actions);
-        if (index >= 0)
-        {
-            property.stringValue = actions[index];
-        }
+        string[] actions = provider == null || provider.InputActions == null ? null : provider.InputActions.Select(x => x.name).ToArray();
+        PopupDrawer.Draw(position, property, label, actions);
     }
 }

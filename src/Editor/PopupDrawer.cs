@@ -21,7 +21,15 @@ public class PopupDrawer : PropertyDrawer
             ReadMember(property.serializedObject.targetObject, popup.Member, popup.Type, out options);
         }
 
-        // Without options the field is drawn as it is.
+        Draw(position, property, label, options);
+    }
+
+    /// <summary>
+    /// Draws the popup and writes the pick back: the index for an int field, else the string. Without
+    /// options the field is drawn as it is.
+    /// </summary>
+    public static void Draw(Rect position, SerializedProperty property, GUIContent label, string[] options)
+    {
         if (options == null)
         {
             EditorGUI.PropertyField(position, property, label);
