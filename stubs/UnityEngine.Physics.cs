@@ -296,9 +296,10 @@ public static class Physics
     static void Send((Collider a, Collider b) p, string message) { Engine.Send(p.a.gameObject, message, p.b); Engine.Send(p.b.gameObject, message, p.a); }
 }
 
-public struct JointDrive { public float positionSpring, positionDamper, maximumForce; public bool useAcceleration; }
-public struct SoftJointLimit { public float limit, bounciness, contactDistance; }
-public struct SoftJointLimitSpring { public float spring, damper; }
+// Joint settings are only copied between joints (PhysicsUtility.Copy), never read.
+public struct JointDrive { }
+public struct SoftJointLimit { }
+public struct SoftJointLimitSpring { }
 public enum ConfigurableJointMotion { Locked, Limited, Free }
 public enum JointProjectionMode { None, PositionAndRotation, PositionOnly }
 public enum RotationDriveMode { XYAndZ, Slerp }
