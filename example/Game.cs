@@ -214,7 +214,7 @@ public class Game
 
         var move = Box<InputReminder>("MoveReminder", root.transform, new Vector3(0, 1, 0), new Vector3(4, 3, 4), true);
         (move.Provider, move.InputAction, move.PromptText, move.PromptIsVector2, move.PromptPressTime, move.PromptWaitTime, move.PromptDissapearTime, move.SinglePrompt) =
-            (Provider, "Move", "Move", true, 5, 0.1f, 5, true);
+            (Provider, "Move", "Move", true, 0.15f, 0.1f, 5, true);
         var jump = Box<InputReminder>("JumpReminder", root.transform, new Vector3(0, 1, 0), new Vector3(4, 3, 4), true);
         (jump.Provider, jump.InputAction, jump.PromptText, jump.PreviousPrompt, jump.PromptPressTime, jump.PromptWaitTime, jump.PromptDissapearTime, jump.SinglePrompt) =
             (Provider, "Jump", "Jump", move, 0.01f, 0.1f, 5, true);

@@ -34,8 +34,9 @@ public class CameraController : MonoBehaviour
     {
         _yaw = transform.eulerAngles.y;
         // Pitch comes from the movement controller's camera, while rotation is written to the
-        // Camera field; both are expected to be the same transform.
-        _pitch = Controller.Camera.transform.eulerAngles.x;
+        // Camera field; both are expected to be the same transform. The signed angle keeps a view
+        // above the horizon inside the clamp below.
+        _pitch = Mathf.DeltaAngle(0, Controller.Camera.transform.eulerAngles.x);
         Controller.SetTargetYaw(_yaw);
         
         Cursor.lockState = CursorLockMode.Locked;
@@ -51,7 +52,7 @@ public class CameraController : MonoBehaviour
         // without a jump.
         if (!Controller.enabled)
         {
-            _pitch = Controller.Camera.transform.eulerAngles.x;
+            _pitch = Mathf.DeltaAngle(0, Controller.Camera.transform.eulerAngles.x);
             _yaw = transform.eulerAngles.y;
             Controller.SetTargetYaw(_yaw);
             Camera.localPosition = basePosition;

@@ -85,7 +85,7 @@ public class InputRemapper : Selectable, IPointerClickHandler, ISubmitHandler
             return null;
         }
 
-        InputAction action = Provider.GetAction(Action);
+        InputAction action = Provider.InputActions.FindAction(Action);
         if (action == null)
         {
             return null;

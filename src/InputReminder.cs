@@ -69,7 +69,7 @@ public class InputReminder : Interactable
         }
 
         if (PromptIsVector2)
-            _promptHoldTime += Action.ReadValue<Vector2>().magnitude;
+            _promptHoldTime += Action.ReadValue<Vector2>().magnitude * Time.deltaTime;
         else if (Action.IsPressed()) _promptHoldTime += Time.deltaTime;
         else _promptHoldTime = 0;
 

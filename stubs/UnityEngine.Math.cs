@@ -27,6 +27,7 @@ public static class Mathf
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Floor(float f) => MathF.Floor(f);
+    public static float DeltaAngle(float cur, float to) { float d = ((to - cur) % 360f + 360f) % 360f; return d > 180f ? d - 360f : d; }
     public static float MoveTowards(float cur, float to, float maxDelta) => Abs(to - cur) <= maxDelta ? to : cur + Sign(to - cur) * maxDelta;
     public static float SmoothDamp(float cur, float to, ref float vel, float time) => SmoothDamp(cur, to, ref vel, time, Infinity, Time.deltaTime);
     public static float SmoothDamp(float cur, float to, ref float vel, float time, float maxSpeed) => SmoothDamp(cur, to, ref vel, time, maxSpeed, Time.deltaTime);

@@ -30,6 +30,10 @@ public class EditorTests : GameTest
         Assert.Equal(2, remapper.Binding);
         Pick(remapper, nameof(remapper.Action), 2);
         Assert.Equal("Jump", remapper.Action);
+        var blank = holder.AddComponent<InputRemapper>();
+        blank.Provider = Game.Provider;
+        Pick(blank, nameof(blank.Binding), 1);
+        Assert.Equal(0, blank.Binding);
 
         var trigger = holder.AddComponent<TriggerCallbacks>();
         Pick(trigger, nameof(trigger.TargetTag), 5);

@@ -107,7 +107,9 @@ public class InteractionTests : GameTest
         Assert.Equal(new[] { "Keyboard/w", "Keyboard/s", "Keyboard/a", "Keyboard/d" }, Icon.Images.Select(i => i.ImageReference.sprite.name));
         Assert.False(jump.IsValidFocus(Interaction.ControlCamera.transform, out _));
 
-        Hold("<Keyboard>/s", 6);
+        Hold("<Keyboard>/s", 5);
+        Assert.False(move.Pressed);
+        Hold("<Keyboard>/w", 5);
         Step(5);
         Assert.True(move.Pressed);
         Assert.Same(jump, Interaction.Target);

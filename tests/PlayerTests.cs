@@ -122,6 +122,12 @@ public class PlayerTests : GameTest
         var player = PlayerController.Instance;
         var proxy = Find<PlayerProxy>("PlayerProxy");
         Assert.True(player.Movement.enabled && player.Camera.enabled && player.Gun.gameObject.activeSelf && player.Gun.CanGrab);
+        Look(0, 25);
+        proxy.PlayerActiveState = false;
+        Step(2);
+        proxy.PlayerActiveState = true;
+        Step(2);
+        Assert.Equal(340, player.Movement.Camera.localEulerAngles.x, 1);
 
         (proxy.PlayerActiveState, proxy.HasActiveGun) = (false, false);
         Step();
