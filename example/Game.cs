@@ -84,7 +84,10 @@ public class Game
         var icon = root.AddComponent<PromptIcon>();
         icon.Label = Make<TextMeshProUGUI>("Label", root.transform);
         icon.HoldFill = Make<Image>("HoldFill", root.transform);
+        icon.HoldFill.fillAmount = 0;
+        // The images start out of range: only entering a button's interactDistance, or a reminder, tints them in range.
         icon.Images = parts.Select(p => new PromptIcon.IconImage { LookupText = p, ImageReference = Make<Image>("Image " + p, root.transform) }).ToArray();
+        foreach (var image in icon.Images) image.ImageReference.color = icon.OutOfRangeColor;
         return icon;
     }
 
@@ -116,6 +119,9 @@ public class Game
 
     static void Wire(UnityEvent e, UnityAction call) => e.AddListener(call);
 
+    /// <summary>A menu's 3D button, with the collider that its navigation starts from: a trigger, so the player never stands on it.</summary>
+    static Button3D Button(string name, Transform parent, float y) => Box<Button3D>(name, parent, new Vector3(0, y, 0), new Vector3(0.4f, 0.1f, 0.05f), true);
+
     void BuildPlayer()
     {
         var root = Root("PlayerRoot");
@@ -134,10 +140,10 @@ public class Game
         (movement.MoveInputAction, movement.JumpInputAction, movement.SprintInputAction, movement.CrouchInputAction) = ("Move", "Jump", "Sprint", "Crouch");
         (movement.StandingYOffset, movement.CrouchYOffset, movement.CrouchSpeedMultiplier) = (1, 0.5f, 0.5f);
         look.LookInputAction = "Look";
-        (look.BobSpeed, look.BobStrength) = (10, new Vector2(0.05f, 0.05f));
+        (look.BobSpeed, look.BobStrength, look.LeanDamping) = (10, new Vector2(0.05f, 0.05f), 0.1f);
         var gunBob = player.AddComponent<GunBob>();
         (gunBob.Gun, gunBob.TargetGunPosition) = (gun.transform, gunTarget.transform);
-        (gunBob.IdleBobSpeed, gunBob.IdleBobStrength, gunBob.BobSpeed, gunBob.BobStrength) = (1, 0.1f, 8, new Vector2(0.02f, 0.02f));
+        (gunBob.IdleBobSpeed, gunBob.IdleBobStrength, gunBob.BobSpeed, gunBob.BobStrength, gunBob.TurnDamping) = (1, 0.1f, 8, new Vector2(0.02f, 0.02f), 0.1f);
         var footsteps = player.AddComponent<FootstepController>();
         footsteps.Movement = movement;
         footsteps.FootstepSeparation = 1.5f;
@@ -155,7 +161,8 @@ public class Game
         (pause.Provider, pause.OpenMenuAction) = (Provider, "Pause");
         pause.Menu = pause.BaseOptionsMenu = Make("PauseMenuPanel", hud);
         pause.Menu.SetActive(false);
-        Wire(Make<Button3D>("QuitToMenuButton", pause.Menu.transform).OnClick, Levels.QuitToMenu);
+        Wire(Button("QuitToMenuButton", pause.Menu.transform, 0).OnClick, Levels.QuitToMenu);
+        Wire(Button("QuitButton", pause.Menu.transform, -0.2f).OnClick, pause.QuitGame);
 
         var interaction = Make<InteractionController>("Interaction", root.transform);
         (interaction.ControlCamera, interaction.RootTransform) = (camera, hud);
@@ -279,8 +286,8 @@ public class Game
         (remapper.Provider, remapper.Action, remapper.Binding, remapper.IsButton) = (Provider, "Jump", 0, true);
         remapper.ActionImage = Make<Image>("JumpImage", remapper.transform);
         remapper.ActionDisplay = Make<TextMeshProUGUI>("JumpLabel", remapper.transform);
-        Wire(Make<Button3D>("ApplyButton", options).OnClick, Preferences.SaveInputSettings);
-        Wire(Make<Button3D>("DefaultsButton", options).OnClick, Preferences.LoadDefaultPrefs);
+        Wire(Button("ApplyButton", options, 0).OnClick, Preferences.SaveInputSettings);
+        Wire(Button("DefaultsButton", options, -0.2f).OnClick, Preferences.LoadDefaultPrefs);
 
         var loading = Make<LoadLevelMenu>("LoadingScreen", canvas);
         loading.gameObject.SetActive(false);
@@ -288,9 +295,10 @@ public class Game
         loading.CurrentlyLoading = Make<TextMeshProUGUI>("CurrentlyLoading", loading.transform);
         loading.LoadingStageInfo = Make<TextMeshProUGUI>("LoadingStage", loading.transform);
         loading.ProgressBar = Make<Slider>("ProgressBar", loading.transform);
-        Wire(Make<Button3D>("ContinueButton", loading.transform).OnClick, loading.FinalizeLoad);
+        Wire(Button("ContinueButton", loading.transform, 0).OnClick, loading.FinalizeLoad);
         menu.LoadLevelMenu = loading;
-        Wire(Make<Button3D>("Level1Button", panels[2].transform).OnClick, () => menu.LoadLevel(0));
+        Wire(Button("Level1Button", panels[2].transform, 0).OnClick, () => menu.LoadLevel(0));
+        Wire(Button("QuitButton", panels[0].transform, 0).OnClick, menu.QuitGame);
         root.SetActive(true);
     }
 

@@ -23,7 +23,8 @@ public static class Program
         else game.LoadPlay();
 
         string line;
-        while ((line = Console.ReadLine()) != null)
+        // The program ends as the game would once Application.Quit has been called.
+        while (!Application.HasQuit && (line = Console.ReadLine()) != null)
         {
             var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#")) continue;

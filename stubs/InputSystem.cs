@@ -1,9 +1,11 @@
-// Stand-in for Unity's Input System package (com.unity.inputsystem): actions from .inputactions JSON reading host-set controls (composites, schemes, overrides, rebinding, layouts).
+// Stand-in for Unity's Input System package (com.unity.inputsystem): actions from .inputactions JSON reading host-set controls (composites, schemes, the Hold interaction, overrides, rebinding, layouts).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Composites;
@@ -61,7 +63,7 @@ namespace UnityEngine.InputSystem
                 foreach (var a in Arr(m, "actions"))
                 {
                     string actionName = Str(a, "name");
-                    asset.actions.Add(new InputAction(actionName, Enum.TryParse(Str(a, "type"), true, out InputActionType t) ? t : default)
+                    asset.actions.Add(new InputAction(actionName, Enum.TryParse(Str(a, "type"), true, out InputActionType t) ? t : default, interactions: Str(a, "interactions"))
                     { map = Str(m, "name"), _bindings = bindings.Where(b => Eq(b.action, actionName)).ToArray() });
                 }
             }
@@ -87,13 +89,25 @@ namespace UnityEngine.InputSystem
         bool _pressed;
         InputActionPhase _phase = InputActionPhase.Disabled;
         int _pressFrame = -1, _completeFrame = -1;
+        readonly float _holdDuration;
+        float _startTime;
 
         public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null, string processors = null, string expectedControlType = null)
         {
             this.name = name;
             this.type = type;
             _bindings = binding == null ? Array.Empty<InputBinding>() : new[] { new InputBinding { name = "", path = binding, groups = "", action = name } };
+            _holdDuration = HoldDuration(interactions);
             allActions.Add(this);
+        }
+
+        /// <summary>The duration of a Hold among the interactions ("Hold", "Hold(duration=0.5)"; the package's default is 0.4 s),
+        /// or -1 without one. Other interactions are not modelled.</summary>
+        static float HoldDuration(string interactions)
+        {
+            var hold = Regex.Match(interactions ?? "", @"(?:^|,)\s*Hold\s*(\([^)]*\))?\s*(?:,|$)", RegexOptions.IgnoreCase);
+            var duration = Regex.Match(hold.Groups[1].Value, @"duration\s*=\s*([\d.]+)");
+            return !hold.Success ? -1 : duration.Success ? float.Parse(duration.Groups[1].Value, CultureInfo.InvariantCulture) : 0.4f;
         }
 
         public InputAction() : this(null) { }
@@ -133,7 +147,8 @@ namespace UnityEngine.InputSystem
         internal void ClearOverrides() { for (int i = 0; i < _bindings.Length; i++) _bindings[i].overridePath = null; }
 
         /// <summary>Once a frame. Button: started+performed on press, canceled on release. Value: started+performed on
-        /// leaving zero, performed on change, canceled back at zero.</summary>
+        /// leaving zero, performed on change, canceled back at zero. With Hold, performed waits until the hold duration has
+        /// passed, and an earlier release cancels.</summary>
         internal void Update()
         {
             var v = Read();
@@ -145,17 +160,22 @@ namespace UnityEngine.InputSystem
             bool end = !waiting && (type == InputActionType.Button ? !pressed : !active);
             if (begin)
             {
-                _phase = InputActionPhase.Performed;
+                (_phase, _startTime) = (_holdDuration < 0 ? InputActionPhase.Performed : InputActionPhase.Started, Time.time);
                 Fire(started, InputActionPhase.Started);
-                Fire(performed, InputActionPhase.Performed);
+                if (_holdDuration < 0) Fire(performed, InputActionPhase.Performed);
             }
             else if (end)
             {
+                if (_phase == InputActionPhase.Performed) _completeFrame = frame;
                 _phase = InputActionPhase.Waiting;
-                _completeFrame = frame;
                 Fire(canceled, InputActionPhase.Canceled);
             }
-            else if (moved && active && !waiting && type != InputActionType.Button) Fire(performed, InputActionPhase.Performed);
+            else if (_phase == InputActionPhase.Started && Time.time - _startTime >= _holdDuration)
+            {
+                _phase = InputActionPhase.Performed;
+                Fire(performed, InputActionPhase.Performed);
+            }
+            else if (moved && active && _phase == InputActionPhase.Performed && type != InputActionType.Button) Fire(performed, InputActionPhase.Performed);
         }
 
         void Fire(Action<CallbackContext> handlers, InputActionPhase phase)

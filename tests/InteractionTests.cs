@@ -83,12 +83,27 @@ public class InteractionTests : GameTest
         Assert.Equal("Raise the winch", Icon.Label.text);
         Assert.Equal("Keyboard/e", Icon.Images[0].ImageReference.sprite.name);
         Assert.Equal(new Vector2(960, 540), (Vector2)Icon.transform.position);
-        Hold("<Keyboard>/e");
+        Hold("<Keyboard>/e", 30);
         Assert.Equal(0, presses);
 
         PlayerController.Instance.Movement.Motor.SetPosition(new Vector3(0, 0, 0.5f));
         Step();
-        Hold("<Keyboard>/e");
+        Assert.Equal(0, Icon.HoldFill.fillAmount);
+        InputHost.Press("<Keyboard>/e");
+        Step(10);
+        Assert.InRange(Icon.HoldFill.fillAmount, 0.3f, 0.5f);
+        InputHost.Release("<Keyboard>/e");
+        Step();
+        Assert.Equal(0, Icon.HoldFill.fillAmount);
+        Assert.Equal(0, presses);
+        InputHost.Press("<Keyboard>/e");
+        Step(24);
+        Assert.InRange(Icon.HoldFill.fillAmount, 0.9f, 1);
+        Assert.Equal(0, presses);
+        Step(5);
+        Assert.Equal(1, presses);
+        InputHost.Release("<Keyboard>/e");
+        Step();
         Assert.Equal(1, presses);
 
         Look(100, 0);
