@@ -138,7 +138,7 @@ public class Game
         movement.Motor = motor;
         movement.Provider = look.Provider = gun.Provider = Provider;
         (movement.MoveInputAction, movement.JumpInputAction, movement.SprintInputAction, movement.CrouchInputAction) = ("Move", "Jump", "Sprint", "Crouch");
-        (movement.StandingYOffset, movement.CrouchYOffset, movement.CrouchSpeedMultiplier) = (1, 0.5f, 0.5f);
+        (movement.StandingYOffset, movement.CrouchYOffset) = (1, 0.5f);
         look.LookInputAction = "Look";
         (look.BobSpeed, look.BobStrength, look.LeanDamping) = (10, new Vector2(0.05f, 0.05f), 0.1f);
         var gunBob = player.AddComponent<GunBob>();

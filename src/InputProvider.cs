@@ -142,7 +142,7 @@ public class InputProvider : ScriptableObject
             foreach (var image in icon.Images)
             {
                 // Each image is matched to a composite part by its LookupText; a missing part
-                // gives a default binding.
+                // gives a default binding, whose null path finds no mapping.
                 var b = info.CompositeBindings.FirstOrDefault(x => x.name == image.LookupText);
                 var mapping = FindMapping(b.effectivePath);
 
@@ -169,7 +169,7 @@ public class InputProvider : ScriptableObject
 
     private InputIconMapping FindMapping(string path)
     {
-        var split = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+        var split = (path ?? string.Empty).Split('/', StringSplitOptions.RemoveEmptyEntries);
 
         if (split.Length < 2)
             return default;

@@ -68,7 +68,7 @@ public class InputReminder : Interactable
             _promptDisplayCounter += Time.deltaTime;
         }
 
-        if (PromptIsVector2)
+        if (PromptIsVector2 && Action.ReadValue<Vector2>() != Vector2.zero)
             _promptHoldTime += Action.ReadValue<Vector2>().magnitude * Time.deltaTime;
         else if (Action.IsPressed()) _promptHoldTime += Time.deltaTime;
         else _promptHoldTime = 0;

@@ -115,9 +115,8 @@ public class OptionPreferences : ScriptableObject
         PlayerPrefs.SetInt(name, value ? 1 : 0);
         PlayerPrefs.Save();
 
-        // Throws when nothing is subscribed; callback names the sender so it can skip its own
-        // change.
-        OnGlobalPreferenceChanged.Invoke(name, callback);
+        // The callback names the sender so it can skip its own change.
+        OnGlobalPreferenceChanged?.Invoke(name, callback);
     }
 
     public bool GetBool(string name)
@@ -132,7 +131,7 @@ public class OptionPreferences : ScriptableObject
         PlayerPrefs.SetInt(name, value);
         PlayerPrefs.Save();
 
-        OnGlobalPreferenceChanged.Invoke(name, callback);
+        OnGlobalPreferenceChanged?.Invoke(name, callback);
     }
 
     public int GetInt(string name)
@@ -146,7 +145,7 @@ public class OptionPreferences : ScriptableObject
         PlayerPrefs.SetFloat(name, value);
         PlayerPrefs.Save();
 
-        OnGlobalPreferenceChanged.Invoke(name, callback);
+        OnGlobalPreferenceChanged?.Invoke(name, callback);
     }
 
     public float GetFloat(string name)
@@ -159,7 +158,7 @@ public class OptionPreferences : ScriptableObject
         PlayerPrefs.SetString(name, value);
         PlayerPrefs.Save();
 
-        OnGlobalPreferenceChanged.Invoke(name, callback);
+        OnGlobalPreferenceChanged?.Invoke(name, callback);
     }
 
     public string GetString(string name)

@@ -27,7 +27,7 @@ public class PlayerMovementController : MonoBehaviour, ICharacterController
     public float _sprintSpeed = 6.5f;
     public float _jumpStrength = 8;
     public float StandingYOffset = 0.0f;
-    public float CrouchSpeedMultiplier;
+    public float CrouchSpeedMultiplier = 0.5f;
 
     [Header("Crouch parameters")]
     public bool IsCrouchToggle = true;

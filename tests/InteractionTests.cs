@@ -125,6 +125,8 @@ public class InteractionTests : GameTest
         Hold("<Keyboard>/s", 5);
         Assert.False(move.Pressed);
         Hold("<Keyboard>/w", 5);
+        Assert.False(move.Pressed);
+        Hold("<Keyboard>/w", 10);
         Step(5);
         Assert.True(move.Pressed);
         Assert.Same(jump, Interaction.Target);
@@ -159,6 +161,8 @@ public class InteractionTests : GameTest
         Assert.Equal("Gamepad/leftStick", Sprite("Move"));
         Hold("<Keyboard>/w");
         Assert.Equal("Keyboard/w", Sprite("Move"));
+        Game.Provider.Vector2CompositeIcon.Images[0].LookupText = "none";
+        Assert.Null(Game.Provider.GetIconForAction("Move").Images[0].ImageReference.sprite);
     }
 
     /// <summary>Opens the options page of the menus and clicks the jump remapper.</summary>

@@ -25,6 +25,7 @@ public class MenuTests : GameTest
         var prefs = Game.Preferences;
         Assert.Equal((0.8f, true, "Player", 1), (prefs.Get<float>("MouseSensitivity"), prefs.Get<bool>("CrouchToggle"), prefs.Get<string>("PlayerName"), prefs.Get<int>("Difficulty")));
         Assert.Throws<NotSupportedException>(() => prefs.Get<double>("MouseSensitivity"));
+        prefs.SetFloat("MouseSensitivity", 0.8f, null);
 
         Options();
         var slider = Find<Slider>("MouseSensitivity");

@@ -40,6 +40,9 @@ public class PlayerTests : GameTest
         Step(30);
         Assert.True(Movement.IsCrouched);
         Assert.Equal(1, motor.Capsule.height, 1);
+        InputHost.Press("<Keyboard>/s");
+        Step(10);
+        Assert.Equal(-2.25f, motor.Velocity.z, 2);
     }
 
     [Fact]
