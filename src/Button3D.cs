@@ -180,8 +180,8 @@ public class Button3D : Selectable, IPointerClickHandler, ISubmitHandler {
     }
 
     // Finds a point that lies at the edge of the target selectable in the given direction.
-    private Vector3 GetPointOnColliderEdge(Vector2 dir) {
+    private Vector3 GetPointOnColliderEdge(Vector3 dir) {
         Transform t = transform;
-        return ButtonCollider.ClosestPoint(t.position + (Vector3)dir);
+        return ButtonCollider.ClosestPoint(t.position + dir);
     }
 }

@@ -61,8 +61,10 @@ public class Page : MonoBehaviour {
 
     public void ClearTempTexture() {
         _tempTexture.Release();
+        Destroy(_tempTexture);
         _tempTexture = null;
         _activeTexture = null;
+        _block?.Clear();
         UpdateTextureProp();
     }
 

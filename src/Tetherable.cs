@@ -48,7 +48,7 @@ public class Tetherable : MonoBehaviour
             _suppressForceUpdate = false;
             return;
         }
-        // Every enabled member syncs its whole group, so a group of n is synced n times per step.
+        // The first member to run syncs its whole group; the others skip this step.
         UpdateTetherGroup(this);
     }
 
@@ -80,6 +80,7 @@ public class Tetherable : MonoBehaviour
         {
             avgMovement += t.Body.linearVelocity;
             avgRotation += t.Body.angularVelocity;
+            t._suppressForceUpdate = t != src;
         }
 
         int nTetherables = s_tetherableList.Count;

@@ -39,8 +39,8 @@ public class Timer : MonoBehaviour
         // Loop time
         if (Loop)
         {
-            // Each loop nests another routine inside the running one instead of iterating.
-            yield return StartTimer_Routine();
+            // Each loop starts a fresh routine, and this one ends.
+            StartCoroutine(StartTimer_Routine());
         }
     }
 }
