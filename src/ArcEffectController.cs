@@ -57,7 +57,7 @@ public class ArcEffectController : MonoBehaviour
         Vector3 normAB = (PositionA.position - PositionB.position).normalized;
         Vector3 controlDir = Vector3.Cross(normAB, Vector3.up).normalized;
         Quaternion controlRot = Quaternion.AngleAxis(noise.cnoise(new Vector2((Time.time + noiseOffset + offset) * ControlAnimationSpeed, 0)) * 180, normAB);
-        float noiseT = noise.cellular(new Vector2(Time.time + offset, 0)).x * 1.0f;
+        float noiseT = noise.cellular(new Vector2(Time.time + offset, 0)).x;
         Vector3 posRand = Vector3.LerpUnclamped(PositionA.position, PositionB.position, noiseT);
         posRand += controlRot * controlDir * ControlAnimationDistance;
         return Vector3.Lerp(point, posRand, factor);

@@ -181,7 +181,6 @@ public class Button3D : Selectable, IPointerClickHandler, ISubmitHandler {
 
     // Finds a point that lies at the edge of the target selectable in the given direction.
     private Vector3 GetPointOnColliderEdge(Vector3 dir) {
-        Transform t = transform;
-        return ButtonCollider.ClosestPoint(t.position + dir);
+        return ButtonCollider.ClosestPoint(transform.position + dir);
     }
 }

@@ -59,9 +59,9 @@ public class CameraController : MonoBehaviour
             return;
         }
         
-        Vector3? lookMove = Provider.GetAction(LookInputAction).ReadValue<Vector2>();
-        _pitch += lookMove.Value.y * -MouseSensitivity;
-        _yaw += lookMove.Value.x * MouseSensitivity;
+        Vector2 lookMove = Provider.GetAction(LookInputAction).ReadValue<Vector2>();
+        _pitch += lookMove.y * -MouseSensitivity;
+        _yaw += lookMove.x * MouseSensitivity;
         // Kept inside ±89° so the view never flips over the poles.
         _pitch = Mathf.Clamp(_pitch, -89, 89);
 

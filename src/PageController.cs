@@ -139,7 +139,7 @@ public class PageController : MonoBehaviour
         {
             for (int i = indexActive; i < index; i++)
             {
-                Pages[i].SetTargetFlipTime(((index - i)) * HoverSpacing, PageHoverSpeed);
+                Pages[i].SetTargetFlipTime((index - i) * HoverSpacing, PageHoverSpeed);
             }
         }
         else

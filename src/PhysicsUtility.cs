@@ -4,9 +4,9 @@ public static class PhysicsUtility
 {
     public static bool CheckOverlap(Collider colliderA, Collider colliderB)
     {
-        Transform transform = colliderA.transform;
-        Transform transform2 = colliderB.transform;
-        return Physics.ComputePenetration(colliderA, transform.position, transform.rotation, colliderB, transform2.position, transform2.rotation, out _, out _);
+        Transform transformA = colliderA.transform;
+        Transform transformB = colliderB.transform;
+        return Physics.ComputePenetration(colliderA, transformA.position, transformA.rotation, colliderB, transformB.position, transformB.rotation, out _, out _);
     }
     
     /// <summary>

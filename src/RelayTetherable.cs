@@ -40,12 +40,11 @@ public class RelayTetherable : MonoBehaviour
 
     private void OnTetherModified()
     {
-        int connections = 0;
         s_tetherableList.Clear();
         // Collects every tetherable reachable through tethers, this one included.
         RecursiveAddTethers(Tetherable);
         // A source relay counts itself, so its count is never below 1.
-        connections = s_tetherableList.Count(IsSource);
+        int connections = s_tetherableList.Count(IsSource);
 
         // Modified fires first, then Removed and Disconnect, or Added and Connect. Connect fires
         // only on 0 to n, Disconnect only on n to 0.

@@ -108,7 +108,6 @@ public class Tetherable : MonoBehaviour
 
     public void ConnectTether(Tether tether)
     {
-        bool foundNew = true;
         _tethers ??= new List<Tether>();
         enabled = true;
         _tethers.Add(tether);
@@ -116,21 +115,20 @@ public class Tetherable : MonoBehaviour
         // both ends.
         if (_tethers.Count > MaxTetherCount)
         {
-            int tetherLimit = _tethers.Count - MaxTetherCount;
-            List<Tether> subset = _tethers.GetRange(0, tetherLimit);
-            _tethers.RemoveRange(0, tetherLimit);
+            int evictCount = _tethers.Count - MaxTetherCount;
+            List<Tether> subset = _tethers.GetRange(0, evictCount);
+            _tethers.RemoveRange(0, evictCount);
             foreach (var t in subset)
             {
                 t.Disconnect();
             }
         }
-        _tethersModified |= foundNew;
+        _tethersModified = true;
     }
 
     public void RemoveTether(Tether tether)
     {
-        bool foundNew = true;
-        _tethersModified |= foundNew;
+        _tethersModified = true;
         _tethers.Remove(tether);
     }
 }
